@@ -123,6 +123,7 @@ namespace CosmeticArmor.Example
             Host.OpenGrid();
             Console.WriteLine($"clicked Helmet: label {helmetButton.GetComponentInChildren<TMPro.TMP_Text>(true).text}, stored {player.m_customData["CosmeticArmor_Looks"]}");
             Console.WriteLine("shows: " + Host.Shows(player.GetComponent<VisEquipment>()));
+            Host.Set("Debug", "LogLooks", false);
 
             Host.Set("General", "Enabled", false);
             Console.WriteLine("Enabled off, shows: " + Host.Shows(player.GetComponent<VisEquipment>()));

@@ -111,7 +111,8 @@ namespace UnityEngine
 
         public Transform parent { get; private set; }
 
-        public virtual Vector3 localPosition { get; set; }
+        /// A plain transform stands at its parent's origin.
+        public virtual Vector3 localPosition => default;
 
         /// No rotation or scale: the world position adds up the local positions.
         public Vector3 position => parent == null ? localPosition : parent.position + localPosition;
