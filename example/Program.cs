@@ -86,8 +86,9 @@ namespace CosmeticArmor.Example
             Player player = Host.Spawn("Player", local: true);
             Player other = Host.Spawn("Other", local: false);
 
+            var ironHelmet = Host.Item("IronHelmet", ItemType.Helmet, 3f);
             foreach (ItemDrop.ItemData armor in new[] {
-                Host.Item("IronHelmet", ItemType.Helmet, 3f), Host.Item("IronChest", ItemType.Chest, 10f), Host.Item("IronLegs", ItemType.Legs, 8f),
+                ironHelmet, Host.Item("IronChest", ItemType.Chest, 10f), Host.Item("IronLegs", ItemType.Legs, 8f),
                 Host.Item("WoolCape", ItemType.Shoulder, 4f), Host.Item("StrengthBelt", ItemType.Utility), Host.Item("BronzeTrinket", ItemType.Trinket) })
             {
                 player.GetInventory().AddItem(armor);
@@ -97,7 +98,7 @@ namespace CosmeticArmor.Example
             Console.WriteLine("worn: " + Host.Shows(player.GetComponent<VisEquipment>()));
 
             var crown = Host.Item("CrownHelmet", ItemType.Helmet, 2f);
-            Console.WriteLine($"worn IronHelmet into the cosmetic helmet slot: {Host.PutIn(player, "CosmeticArmor_Helmet", player.GetInventory().GetItemAt(0, 0))}");
+            Console.WriteLine($"worn IronHelmet into the cosmetic helmet slot: {Host.PutIn(player, "CosmeticArmor_Helmet", ironHelmet)}");
             Console.WriteLine($"chest piece into the cosmetic helmet slot: {Host.PutIn(player, "CosmeticArmor_Helmet", Host.Item("RobeChest", ItemType.Chest))}");
             foreach ((Part part, ItemDrop.ItemData item) in new[] {
                 (Part.Helmet, crown), (Part.Chest, Host.Item("RobeChest", ItemType.Chest)), (Part.Legs, Host.Item("SilkLegs", ItemType.Legs)),
@@ -110,7 +111,7 @@ namespace CosmeticArmor.Example
             Console.WriteLine("shows: " + Host.Shows(player.GetComponent<VisEquipment>()));
             Console.WriteLine("other player shows: " + Host.Shows(other.GetComponent<VisEquipment>()));
             Console.WriteLine($"extra utility item shown: '{VisEquipmentExtensions.CustomItemStates[(player.GetComponent<VisEquipment>(), 0)]}'");
-            Console.WriteLine($"weight: CrownHelmet {crown.GetWeight()} in its slot, IronHelmet {player.GetInventory().GetItemAt(0, 0).GetWeight()}");
+            Console.WriteLine($"weight: CrownHelmet {crown.GetWeight()} in its slot, IronHelmet {ironHelmet.GetWeight()}");
 
             Host.OpenGrid();
             Console.WriteLine("panel: " + string.Join(", ", CosmeticSlots.Parts.Select(p => API.FindSlot(CosmeticSlots.SlotId(p))).Select(s => $"{s.Name} {s.Position}"))
