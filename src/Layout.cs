@@ -265,7 +265,7 @@ namespace CosmeticArmor
         private static void AfterBackground()
         {
             RectTransform rect = _background.GetValue(null) as RectTransform;
-            if (rect == null || rect == null)
+            if (rect == null)
             {
                 return;
             }
