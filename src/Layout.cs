@@ -104,16 +104,16 @@ namespace CosmeticArmor
             // Non-equipment slots within the equipment columns stay; the cosmetic columns are what
             // get removed.
             List<SlotPos> kept = vanilla.Concat(slots.Where(s => !s.Equipment && col(s.Pos) <= currentLast)).ToList();
-            int keptFirst = kept.Count > 0 ? kept.Max(s => col(s.Pos)) : -1;
+            int lastKept = kept.Count > 0 ? kept.Max(s => col(s.Pos)) : -1;
             // Columns freed past the last kept column, e.g. last column 3 with vanilla up to 1
             // frees 2, and later slots shift left by 2 tiles.
-            int keptCount = Math.Max(0, currentLast - keptFirst);
+            int freed = Math.Max(0, currentLast - lastKept);
             // the columns the group lands in may hold other mods' slots too,
             // so the backpack edge is wherever the group actually ends up
-            float edge = x0 + keptFirst * tile;
+            float edge = x0 + lastKept * tile;
             foreach (SlotPos s in slots.Where(s => !s.Equipment && col(s.Pos) > currentLast))
             {
-                Vector2 to = new Vector2(s.Pos.x - keptCount * tile, s.Pos.y);
+                Vector2 to = new Vector2(s.Pos.x - freed * tile, s.Pos.y);
                 moves[s.Id] = to;
                 edge = Mathf.Max(edge, to.x);
             }
@@ -155,7 +155,7 @@ namespace CosmeticArmor
                 return moves;
             }
             // E.g. 3 columns with 2 freed gives 1.2 tiles, 84 px at a 70 px pitch.
-            widthDelta = tile * (columns + Gap - keptCount);
+            widthDelta = tile * (columns + Gap - freed);
             return moves;
         }
 
