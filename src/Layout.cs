@@ -136,9 +136,8 @@ namespace CosmeticArmor
             // At least two rows, so with six cosmetic slots and two rows they form three columns.
             int rows = Math.Max(2, basis.Select(s => Mathf.RoundToInt((s.Pos.y - top) / rowStep)).Distinct().Count());
             int columns = (ours.Count + rows - 1) / rows;
-            // The group starts 1.2 tiles past the edge, which matches the Gap of 0.2 on top of one
-            // tile.
-            float stripX = edge + tile * 1.2f;
+            // The group starts one tile and the Gap past the edge.
+            float stripX = edge + tile * (1f + Gap);
             for (int i = 0; i < ours.Count; i++)
             {
                 // Fills down each column first: i = 3 with 2 rows goes to column 1, row 1.
