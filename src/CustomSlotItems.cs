@@ -41,13 +41,13 @@ namespace CosmeticArmor
 
         internal static void Patch(Harmony harmony)
         {
-            MethodInfo m_isCustomSlotItem = AccessTools.Method("ExtraSlots.Slots:IsCustomSlotItem");
-            if (m_isCustomSlotItem == null)
+            MethodInfo isCustomSlotItem = AccessTools.Method("ExtraSlots.Slots:IsCustomSlotItem");
+            if (isCustomSlotItem == null)
             {
                 Plugin.Log.LogWarning("ExtraSlots.Slots.IsCustomSlotItem not found, extra utility slots may stay blocked by the cosmetic slots");
                 return;
             }
-            harmony.Patch(m_isCustomSlotItem, postfix: new HarmonyMethod(typeof(CustomSlotItems), nameof(Postfix)));
+            harmony.Patch(isCustomSlotItem, postfix: new HarmonyMethod(typeof(CustomSlotItems), nameof(Postfix)));
             Plugin.Log.LogInfo("custom slot check: the cosmetic slots no longer count, extra utility slots work with them");
         }
 
