@@ -72,17 +72,15 @@ namespace CosmeticArmor
         {
             foreach (Part part in Parts)
             {
-                // Copy into a local so each registered lambda captures its own part.
-                Part p = part;
                 bool added = API.AddSlot(
-                    SlotId(p),
-                    () => SlotName(p),
-                    item => Fits(p, item),
+                    SlotId(part),
+                    () => SlotName(part),
+                    item => Fits(part, item),
                     () => Plugin.Enabled.Value);
                 // A refused slot is only logged; the other parts are still registered.
                 if (!added)
                 {
-                    Plugin.Log.LogWarning("ExtraSlots refused the slot " + SlotId(p) + ", check its free custom slots");
+                    Plugin.Log.LogWarning("ExtraSlots refused the slot " + SlotId(part) + ", check its free custom slots");
                 }
             }
         }
