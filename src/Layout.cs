@@ -215,7 +215,7 @@ namespace CosmeticArmor
             GroupPlaced = false;
             if (!Plugin.Enabled.Value || Plugin.UseExtraSlotsLayout.Value)
             {
-                ApplyWidth();
+                ApplySize();
                 return;
             }
             try
@@ -249,14 +249,14 @@ namespace CosmeticArmor
                     Plugin.Log.LogInfo(msg);
                 }
                 _lastLog = msg;
-                ApplyWidth();
+                ApplySize();
             }
             catch (Exception e)
             {
                 _widthDelta = 0f;
                 _heightDelta = 0f;
                 GroupPlaced = false;
-                ApplyWidth();
+                ApplySize();
                 Plugin.Log.LogWarning("could not place the cosmetic group: " + e.Message);
             }
         }
@@ -273,10 +273,10 @@ namespace CosmeticArmor
             _baseSize = rect.sizeDelta;
             _basePos = rect.anchoredPosition;
             _hasBase = true;
-            ApplyWidth();
+            ApplySize();
         }
 
-        private static void ApplyWidth()
+        private static void ApplySize()
         {
             if (!_hasBase || !(_background.GetValue(null) is RectTransform rect) || rect == null)
             {
