@@ -21,7 +21,7 @@ namespace CosmeticArmor
         /// Runs after ExtraSlots so the visuals it has just set up are the ones cleared.
         /// </summary>
         [HarmonyPatch(typeof(Humanoid), "SetupVisEquipment")]
-        [HarmonyAfter("shudnal.ExtraSlots")]
+        [HarmonyAfter(Plugin.ExtraSlotsGuid)]
         private static class AfterSetup
         {
             private static void Postfix(Humanoid __instance, VisEquipment visEq)

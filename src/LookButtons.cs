@@ -173,7 +173,7 @@ namespace CosmeticArmor
 
         /// Runs after ExtraSlots' own update, for the player's inventory grid only.
         [HarmonyPatch(typeof(InventoryGrid), "UpdateGui")]
-        [HarmonyAfter("shudnal.ExtraSlots")]
+        [HarmonyAfter(Plugin.ExtraSlotsGuid)]
         private static class AddButtons
         {
             private static void Postfix(InventoryGrid __instance)

@@ -8,7 +8,7 @@ namespace CosmeticArmor
     {
         /// Weight: cosmetic items cost nothing, whatever they are made of.
         [HarmonyPatch(typeof(ItemDrop.ItemData), nameof(ItemDrop.ItemData.GetWeight))]
-        [HarmonyAfter("shudnal.ExtraSlots")]
+        [HarmonyAfter(Plugin.ExtraSlotsGuid)]
         [HarmonyPriority(Priority.Last)]
         private static class NoWeight
         {
