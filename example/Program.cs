@@ -122,7 +122,7 @@ namespace CosmeticArmor.Example
             Transform helmetButton = Host.Button(Part.Helmet);
             helmetButton.GetComponent<Button>().onClick.Invoke();
             Host.OpenGrid();
-            Console.WriteLine($"clicked Helmet: label {helmetButton.GetComponentInChildren<TMPro.TMP_Text>(true).text}, stored {player.m_customData["CosmeticArmor_Looks"]}");
+            Console.WriteLine($"clicked Helmet: label {helmetButton.GetComponentInChildren<TMPro.TMP_Text>(true).text}, stored {player.m_customData[CosmeticSlots.LooksKey]}");
             Console.WriteLine("shows: " + Host.Shows(player.GetComponent<VisEquipment>()));
             Host.Set("Debug", "LogLooks", false);
 
