@@ -158,7 +158,7 @@ public class Inventory
     {
         for (int y = 0; y < m_height; y++)
             for (int x = 0; x < m_width; x++)
-                if (GetItemAt(x, y) == null && AddItem(item, x, y)) return true;
+                if (AddItem(item, x, y)) return true;
         return false;
     }
 
